@@ -214,10 +214,11 @@ namespace ZalnoVia.SSIS
             IDTSVirtualInput100 virtualInput = input.GetVirtualInput();
 
             // Input columns whose lineage IDs no longer exist upstream are removed before the
-            // remaining upstream columns are selected again.
+            // remaining upstream columns are selected again. The loop runs over a copy, as a
+            // removal inside the collection's own enumeration would pass over the next column.
             if (!(base.ComponentMetaData.AreInputColumnsValid))
             {
-                foreach (IDTSInputColumn100 forInput in input.InputColumnCollection)
+                foreach (IDTSInputColumn100 forInput in new List<IDTSInputColumn100>(input.InputColumnCollection))
                 {
                     IDTSVirtualInputColumn100 virtualColumn = virtualInput.VirtualInputColumnCollection.GetVirtualInputColumnByLineageID(forInput.LineageID);
                     if (virtualColumn == null)
@@ -337,15 +338,15 @@ namespace ZalnoVia.SSIS
             {
                 // Go through each row
                 // Write the start of the table column
-                if (_rowColourColumn == "")
+                // A NULL colour cannot be read, so that row is written without a colour.
+                if ((_rowColourColumn == "") || (buffer.IsNull(_rowColourColumnBufferIndex)))
                 {
                     _outputData.Append("<TR>");
                 }
                 else
                 {
                     // The colour column's text is HTML-encoded and placed after a '#', so the
-                    // column is expected to hold only the hex digits of the colour; this cell is
-                    // not null-checked, unlike the data cells below.
+                    // column is expected to hold only the hex digits of the colour.
                     _outputData.Append("<TR BGCOLOR=\"#" + WebUtility.HtmlEncode(buffer.GetString(_rowColourColumnBufferIndex)) + "\">");
                 }
 
@@ -375,7 +376,6 @@ namespace ZalnoVia.SSIS
                                     break;
                                 case DataType.DT_CY:
                                 case DataType.DT_DECIMAL:
-                                case DataType.DT_FILETIME:
                                 case DataType.DT_NUMERIC:
                                     // These types are read through GetDecimal and printed with
                                     // ToString, so the output follows the current culture's number
@@ -389,6 +389,7 @@ namespace ZalnoVia.SSIS
                                     _outputData.Append(buffer.GetDate(columnDefinition.BufferIndex).ToString("yyyy-MM-dd"));
                                     break;
                                 case DataType.DT_DBTIMESTAMP:
+                                case DataType.DT_FILETIME:
                                     // Milliseconds are kept, e.g. "2021-03-05 14:30:00.250".
                                     _outputData.Append(buffer.GetDateTime(columnDefinition.BufferIndex).ToString("yyyy-MM-dd HH:mm:ss.fff"));
                                     break;
@@ -475,21 +476,28 @@ namespace ZalnoVia.SSIS
                 base.VariableDispenser.LockForWrite(_rowCountVariableName);
             }
             base.VariableDispenser.GetVariables(out variables);
-            foreach (IDTSVariable100 variable in variables)
+            try
             {
-                // The whole HTML text is written in one assignment, with the table already closed
-                // above.
-                if (variable.QualifiedName == _variableName)
+                foreach (IDTSVariable100 variable in variables)
                 {
-                    variable.Value = _outputData.ToString();
-                }
-                else if (variable.QualifiedName == _rowCountVariableName)
-                {
-                    variable.Value =_totalRowsProcessed;
+                    // The whole HTML text is written in one assignment, with the table already closed
+                    // above.
+                    if (variable.QualifiedName == _variableName)
+                    {
+                        variable.Value = _outputData.ToString();
+                    }
+                    else if (variable.QualifiedName == _rowCountVariableName)
+                    {
+                        variable.Value =_totalRowsProcessed;
+                    }
                 }
             }
-            // Unlock releases the write locks taken above so other tasks can use the variables.
-            variables.Unlock();
+            finally
+            {
+                // Unlock releases the write locks taken above so other tasks can use the variables,
+                // also when an assignment fails.
+                variables.Unlock();
+            }
 
             base.ComponentMetaData.FireProgress(_totalRowsProcessed.ToString() + " total rows processed into " + _outputData.Length.ToString() + " characters worth of HTML table.", 100, 0, 100, base.ComponentMetaData.Name, ref fireAgain);
         }

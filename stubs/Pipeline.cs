@@ -105,7 +105,8 @@ namespace Microsoft.SqlServer.Dts.Pipeline
     }
 
     // Rows of values in the input's buffer order, filled by the host. A null or DBNull value is
-    // NULL; the getters convert what is stored, so the host may hand text.
+    // NULL, and like the host's buffer a getter throws on it; the getters convert what is stored,
+    // so the host may hand text.
     public class PipelineBuffer
     {
         private readonly List<object[]> _rows;
@@ -128,7 +129,7 @@ namespace Microsoft.SqlServer.Dts.Pipeline
 
         public bool IsNull(int columnIndex)
         {
-            return Value(columnIndex) == null || Value(columnIndex) is DBNull;
+            return _rows[_current][columnIndex] == null || _rows[_current][columnIndex] is DBNull;
         }
 
         public bool GetBoolean(int columnIndex)
@@ -214,6 +215,11 @@ namespace Microsoft.SqlServer.Dts.Pipeline
 
         private object Value(int columnIndex)
         {
+            if (IsNull(columnIndex))
+            {
+                throw new InvalidOperationException("Column " + columnIndex + " is NULL.");
+            }
+
             return _rows[_current][columnIndex];
         }
     }

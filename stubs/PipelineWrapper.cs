@@ -128,8 +128,9 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
         }
     }
 
-    // Serves the custom properties, the inputs and the input columns. It enumerates over a copy,
-    // so a caller may remove items inside its own foreach.
+    // Serves the custom properties, the inputs and the input columns. Like the host's collections
+    // it enumerates live, by index, so an item removed inside a foreach makes the loop pass over
+    // the item that moves into its place.
     public class DTSCollection<T> : IEnumerable<T> where T : IDTSObject100
     {
         private readonly List<T> _items = new List<T>();
@@ -174,7 +175,10 @@ namespace Microsoft.SqlServer.Dts.Pipeline.Wrapper
 
         public IEnumerator<T> GetEnumerator()
         {
-            return new List<T>(_items).GetEnumerator();
+            for (int i = 0; i < _items.Count; i++)
+            {
+                yield return _items[i];
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()

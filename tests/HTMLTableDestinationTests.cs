@@ -159,6 +159,11 @@ namespace ZalnoVia.SSIS.Tests
             host.Component.ReinitializeMetaData();
             Assert.Equal(new[] { 1, 2, 4 }, host.Input.InputColumnCollection.Select(column => column.LineageID));
             Assert.Equal("Added", host.Input.InputColumnCollection[2].Name);
+
+            // Two stale columns side by side are both removed.
+            host.Input.AttachPath(new VirtualInputColumn("Name", DataType.DT_WSTR, 1));
+            host.Component.ReinitializeMetaData();
+            Assert.Equal(new[] { 1 }, host.Input.InputColumnCollection.Select(column => column.LineageID));
         }
 
         [Fact]
@@ -168,7 +173,9 @@ namespace ZalnoVia.SSIS.Tests
             host.Property("Row Colour Column Name").Value = "Colour";
             host.Attach(new VirtualInputColumn("Name", DataType.DT_WSTR, 1), new VirtualInputColumn("Colour", DataType.DT_STR, 2));
 
-            Assert.Equal(TABLE_START + "<TR><TH>Name</TH></TR><TR BGCOLOR=\"#FF0000\"><TD>Ann</TD></TR></TABLE>", host.Run(new object[] { "Ann", "FF0000" }));
+            // A NULL colour leaves the row uncoloured.
+            Assert.Equal(TABLE_START + "<TR><TH>Name</TH></TR><TR BGCOLOR=\"#FF0000\"><TD>Ann</TD></TR><TR><TD>Bob</TD></TR></TABLE>",
+                host.Run(new object[] { "Ann", "FF0000" }, new object[] { "Bob", null }));
         }
 
         [Fact]
@@ -194,7 +201,7 @@ namespace ZalnoVia.SSIS.Tests
                 (DataType.DT_BOOL, false, "false"),
                 (DataType.DT_CY, 12.5m, "12.5"),
                 (DataType.DT_DECIMAL, 1.25m, "1.25"),
-                (DataType.DT_FILETIME, 7m, "7"),
+                (DataType.DT_FILETIME, new DateTime(2021, 3, 5, 14, 30, 0, 250), "2021-03-05 14:30:00.250"),
                 (DataType.DT_NUMERIC, -3.5m, "-3.5"),
                 (DataType.DT_DBDATE, new DateTime(2021, 3, 5), "2021-03-05"),
                 (DataType.DT_DATE, new DateTime(2021, 3, 5, 14, 30, 0), "2021-03-05"),
