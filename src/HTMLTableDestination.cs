@@ -67,14 +67,14 @@ namespace ZalnoVia.SSIS
                 System.Attribute.GetCustomAttribute(GetType(), typeof(DtsPipelineComponentAttribute), false);
             int currentVersion = myDTSPipelineComponentAttribute.CurrentVersion;
 
-            var i = base.ComponentMetaData.Version;
+            var componentVersion = base.ComponentMetaData.Version;
 
             // Version 0 packages lack the first three properties and version 1 packages lack the
             // row count property, so each step runs for every older version, and a version 0
             // package receives both.
-            if (currentVersion != i)
+            if (currentVersion != componentVersion)
             {
-                if (i <= 0)
+                if (componentVersion <= 0)
                 {
                     ComponentMetaData.InputCollection[0].HasSideEffects = true;
 
@@ -96,7 +96,7 @@ namespace ZalnoVia.SSIS
                     }
                 }
 
-                if (i <= 1)
+                if (componentVersion <= 1)
                 {
                     AddRowCountVariableProperty();
                 }
@@ -151,11 +151,11 @@ namespace ZalnoVia.SSIS
 
                             // The loop does not stop at the first match, so the last column with
                             // the name wins.
-                            foreach (IDTSVirtualInputColumn100 currentExternalMetadataColumn in virtualInput.VirtualInputColumnCollection)
+                            foreach (IDTSVirtualInputColumn100 virtualInputColumn in virtualInput.VirtualInputColumnCollection)
                             {
-                                if (currentExternalMetadataColumn.Name == (string)rowColourColumnProperty.Value)
+                                if (virtualInputColumn.Name == (string)rowColourColumnProperty.Value)
                                 {
-                                    column = currentExternalMetadataColumn;
+                                    column = virtualInputColumn;
                                 }
                             }
 
@@ -218,12 +218,12 @@ namespace ZalnoVia.SSIS
             // removal inside the collection's own enumeration would pass over the next column.
             if (!(base.ComponentMetaData.AreInputColumnsValid))
             {
-                foreach (IDTSInputColumn100 forInput in new List<IDTSInputColumn100>(input.InputColumnCollection))
+                foreach (IDTSInputColumn100 inputColumn in new List<IDTSInputColumn100>(input.InputColumnCollection))
                 {
-                    IDTSVirtualInputColumn100 virtualColumn = virtualInput.VirtualInputColumnCollection.GetVirtualInputColumnByLineageID(forInput.LineageID);
+                    IDTSVirtualInputColumn100 virtualColumn = virtualInput.VirtualInputColumnCollection.GetVirtualInputColumnByLineageID(inputColumn.LineageID);
                     if (virtualColumn == null)
                     {
-                        input.InputColumnCollection.RemoveObjectByID(forInput.ID);
+                        input.InputColumnCollection.RemoveObjectByID(inputColumn.ID);
                     }
                 }
             }
