@@ -16,7 +16,7 @@ namespace ZalnoVia.SSIS
     public class HTMLTableDestination : PipelineComponent
     {
         private const string PROPERTY_NAME_OUTPUT_VARIABLE = "Output Variable";
-        private const string COLUMN_NAME_ROW_COLOUR = "Row Colour Column Name";
+        private const string PROPERTY_NAME_ROW_COLOUR_COLUMN = "Row Colour Column Name";
         private const string INPUT_NAME = "Input";
         private const string PROPERTY_NAME_REPLACE_NEWLINE_WITH_BREAK = "Replace Newline With Break";
         private const string PROPERTY_NAME_ROW_COUNT_VARIABLE = "Row Count Variable";
@@ -539,7 +539,7 @@ namespace ZalnoVia.SSIS
             // Go and find it
             foreach (IDTSCustomProperty100 cp in base.ComponentMetaData.CustomPropertyCollection)
             {
-                if (cp.Name == COLUMN_NAME_ROW_COLOUR)
+                if (cp.Name == PROPERTY_NAME_ROW_COLOUR_COLUMN)
                 {
                     result = cp;
                 }
@@ -553,7 +553,7 @@ namespace ZalnoVia.SSIS
             IDTSCustomProperty100 rowColourColumnProperty;
 
             rowColourColumnProperty = base.ComponentMetaData.CustomPropertyCollection.New();
-            rowColourColumnProperty.Name = COLUMN_NAME_ROW_COLOUR;
+            rowColourColumnProperty.Name = PROPERTY_NAME_ROW_COLOUR_COLUMN;
             rowColourColumnProperty.Value = "";
             rowColourColumnProperty.ExpressionType = DTSCustomPropertyExpressionType.CPET_NONE;
         }
